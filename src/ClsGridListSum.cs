@@ -152,7 +152,7 @@ namespace Pub_Class
 			for(i=0;i<n;i++)
 			{
 				//清除合计
-				oGridsum.Rows[0].Cells[i].Value="";
+				oGridsum.Rows[0].Cells[ClsPub.isInt(Cols[i])].Value="";
 			}
 			try
 			{
@@ -196,7 +196,7 @@ namespace Pub_Class
 			for(i=0;i<n;i++)
 			{
 				//清除合计
-				oGridsum.Rows[0].Cells[i].Value="";
+				oGridsum.Rows[0].Cells[ClsPub.isInt(Cols[i])].Value="";
 			}
 			try
 			{

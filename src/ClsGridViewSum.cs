@@ -229,7 +229,7 @@ namespace Pub_Class
 			for(i=0;i<n;i++)
 			{
 				//清除合计
-				oGridsum.Rows[0].Cells[i].Value="";
+				oGridsum.Rows[0].Cells[ClsPub.isInt(Cols[i])].Value="";
 			}
 			try
 			{
@@ -420,7 +420,7 @@ namespace Pub_Class
 		/// </summary>
 		public void DisplayCurCol()
 		{
-
+			oGridsum.HorizontalScrollingOffset= ogrdMain.HorizontalScrollingOffset;
 		}
 		/// <summary>
 		/// 设置行号，使用时调用。

@@ -441,7 +441,7 @@ namespace Pub_Class
 
 		public void Dispose()
 		{
-			throw new Exception("The method or operation is not implemented.");
+			CnDispose();
 		}
 
 		#endregion
