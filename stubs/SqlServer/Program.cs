@@ -127,7 +127,7 @@ class Session
 					break;
 			}
 		}
-		catch (Exception e) when (e is not IOException)
+		catch (Exception e)
 		{
 			Error(e is SqliteException s ? s.SqliteErrorCode : 50000, 16, e.Message);
 			Done(rpc ? (byte)0xFE : (byte)0xFD, 2, 0);
