@@ -39,8 +39,18 @@ namespace Example
 				if (ds == null)
 				{
 					oSql.BeginTran();
-					oSql.RunProc("create table goods(id int, name nvarchar(20), qty float, amount float)");
-					oSql.RunProc("insert into goods values(1, '螺丝', 100, 25.5), (2, '螺母', 80, 12), (3, '垫片', 50, 4.25)");
+					try
+					{
+						oSql.RunProc("create table goods(id int, name nvarchar(20), qty float, amount float)");
+						oSql.RunProc("insert into goods values(1, '螺丝', 100, 25.5), (2, '螺母', 80, 12), (3, '垫片', 50, 4.25)");
+					}
+					catch
+					{
+						//表在而读不出时建表失败：回滚，显示读取时的错误
+						oSql.RollBack();
+						MessageBox.Show(sErr, "提示");
+						return;
+					}
 					oSql.Commit();
 					ds = oSql.RunProcReturn("select name, qty, amount from goods order by id", "goods");
 				}

@@ -49,7 +49,7 @@ namespace Pub_Class
             long i;
             string[] sAllowEditCol;
 
-            if (sAllowEdit.Trim ()=="")
+            if (sAllowEdit == null || sAllowEdit.Trim ()=="")
                 return false;
 
             sAllowEditCol = sAllowEdit.Split(chr);
@@ -128,6 +128,7 @@ namespace Pub_Class
         {
             int iRow;
             int iCol;
+            if (ogrdMain.CurrentRow == null) return;
             iRow = ogrdMain.CurrentRow.Index;
             iCol = ogrdMain.CurrentCell.ColumnIndex;
 

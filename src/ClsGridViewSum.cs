@@ -307,6 +307,7 @@ namespace Pub_Class
 		/// </summary>
 		public void Sub_DelRow()
 		{
+			if (this.ogrdMain.CurrentRow==null) return;
 			int Idx=this.ogrdMain.CurrentRow.Index ;
 			int ic=this.ogrdMain.CurrentCell.ColumnIndex ;
 			

@@ -21,8 +21,7 @@ namespace Pub_Class
 
 		public static bool WriteIni(string section,string key, string keyvalue,string FileName)
 		{
-			WritePrivateProfileString(section, key,keyvalue,FileName);			
-			return true;
+			return WritePrivateProfileString(section, key,keyvalue,FileName)!=0;
 		}
 		public static string ReadIni(string section,string key ,string FileName) 
 		{

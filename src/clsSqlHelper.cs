@@ -396,6 +396,7 @@ namespace Pub_Class
 
 				SqlCommand cmd = new SqlCommand (procName,MainCn);
 				cmd.CommandTimeout =300;
+				cmd.Transaction=MainTran;
 				cmd.Parameters.AddWithValue ("@FileList",FileList);
 				cmd.ExecuteNonQuery();
 				return true;
@@ -426,6 +427,7 @@ namespace Pub_Class
 
 				SqlCommand cmd=new SqlCommand(sSQL,this.MainCn);
 				cmd.CommandTimeout =300;
+				cmd.Transaction=MainTran;
 
 				return cmd.ExecuteReader();
 			}

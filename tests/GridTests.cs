@@ -103,6 +103,9 @@ public class GridTests : IDisposable
 		oGrid.Sub_DelRow();
 		Assert.Equal("c", grdMain.Rows[2].Cells[1].Value);
 		Assert.Equal("3", grdMain.Rows[2].Cells[0].Value);
+		// a right click on an empty grid has no row to delete
+		grdMain.Rows.Clear();
+		oGrid.Sub_DelRow();
 	}
 
 	[Fact]
@@ -154,6 +157,7 @@ public class GridTests : IDisposable
 		Assert.Equal("c", grdMain.Rows[1].Cells[1].Value);
 		Assert.Equal("3", grdMain.Rows[2].Cells[0].Value);
 		grdMain.Rows.Clear();
+		oGrid.Sub_DelRow();
 		oGrid.Sub_AddRow();
 		Assert.Equal(1, grdMain.RowCount);
 	}

@@ -109,6 +109,13 @@ public class SqlHelperTests
 		Assert.Equal("客户甲,合计乙,客户丙,", names);
 		Assert.Null(h.RunReader("select * from nosuch", "goods", ref sErr));
 		Assert.Contains("no such table", sErr);
+		h.BeginTran();
+		h.RunProc("delete from goods where id = 2");
+		names = "";
+		using (var r = h.RunReader("select name from goods order by id", "goods", ref sErr))
+			while (r.Read()) names += r.GetString(0) + ",";
+		h.RollBack();
+		Assert.Equal("客户甲,客户丙,", names);
 	}
 
 	[Fact]
@@ -123,6 +130,10 @@ public class SqlHelperTests
 		Assert.Equal(bytes, (byte[])h.RunProcReturn("select data from files", "files").Tables[0].Rows[0][0]);
 		Assert.False(h.CreateCommand("insert into nosuch values(@FileList)", bytes, ref sErr));
 		Assert.Contains("no such table", sErr);
+		h.BeginTran();
+		Assert.True(h.CreateCommand("insert into files values(@FileList)", bytes, ref sErr), sErr);
+		h.RollBack();
+		Assert.Equal(1, h.RunProcReturn("select data from files", "files").Tables[0].Rows.Count);
 	}
 
 	[Fact]
