@@ -225,7 +225,7 @@ namespace Pub_Class
 					ClsPub.sSQLInfo=procName;
 					SqlCommand cmd=new SqlCommand(procName,this.MainCn);
 					cmd.CommandTimeout =300;
-					cmd.Transaction=(SqlTransaction)MainTran;
+					cmd.Transaction=MainTran;
 
 					cmd.ExecuteNonQuery();
 				}
@@ -255,7 +255,7 @@ namespace Pub_Class
 					ClsPub.sSQLInfo=procName;
 					SqlCommand cmd=new SqlCommand(procName,this.MainCn);
 					cmd.CommandTimeout =300;
-					cmd.Transaction=(SqlTransaction)MainTran;
+					cmd.Transaction=MainTran;
 
 					cmd.ExecuteNonQuery();
 				}
@@ -272,7 +272,7 @@ namespace Pub_Class
 		/// </summary>
 		public DataSet RunProcReturn(string procName , SqlParameter[] prams,string tbName)
 		{
-			SqlDataAdapter sqlDa = CreateDataAdaper(procName,prams);
+			SqlDataAdapter sqlDa = CreateDataAdapter(procName,prams);
 
 			if (sqlDa == null )return null;
 
@@ -296,7 +296,7 @@ namespace Pub_Class
 		/// </summary>
 		public DataSet RunProcReturn(string procName ,string tbName)
 		{
-			SqlDataAdapter sqlDa = CreateDataAdaper(procName,null);		
+			SqlDataAdapter sqlDa = CreateDataAdapter(procName,null);		
 			DataSet dataSet=new DataSet();
 			//
 			try
@@ -317,7 +317,7 @@ namespace Pub_Class
 		/// </summary>
 		public DataSet RunProcReturn(string procName ,string tbName , ref string sErr)
 		{
-			SqlDataAdapter sqlDa = CreateDataAdaper(procName,null);
+			SqlDataAdapter sqlDa = CreateDataAdapter(procName,null);
 			DataSet dataSet=new DataSet();
 			//
 			try
@@ -337,7 +337,7 @@ namespace Pub_Class
 		/// <summary>
 		/// 建立Adapter，内部调用。 
 		/// </summary>
-		private SqlDataAdapter CreateDataAdaper(string procName,SqlParameter[] prams)
+		private SqlDataAdapter CreateDataAdapter(string procName,SqlParameter[] prams)
 		{
 			if (!this.CnOpen()) return null;
 			
@@ -354,7 +354,7 @@ namespace Pub_Class
 			}			
 			sda.SelectCommand.Parameters.Add (
 				new SqlParameter("ReturnValue", SqlDbType.Int, 4,
-				ParameterDirection.ReturnValue, false, ((System.Byte)(0)),((System.Byte)(0)),string.Empty, DataRowVersion.Default, null)); 
+				ParameterDirection.ReturnValue, false, 0,0,string.Empty, DataRowVersion.Default, null)); 
 			return sda;			
 		}
 		/// <summary>
@@ -377,7 +377,7 @@ namespace Pub_Class
 			// Add return value parameter
 			cmd.Parameters.Add (
 				new SqlParameter("ReturnValue", SqlDbType.Int, 4,
-					ParameterDirection.ReturnValue, false, ((System.Byte)(0)),((System.Byte)(0)),string.Empty, DataRowVersion.Default, null));
+					ParameterDirection.ReturnValue, false, 0,0,string.Empty, DataRowVersion.Default, null));
 			return cmd;
 			
 		}
