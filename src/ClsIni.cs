@@ -17,7 +17,7 @@ namespace Pub_Class
 		[DllImport("kernel32")]
 		private static extern int GetPrivateProfileString(string section,
 			string key, string def, StringBuilder retVal, int size,
-			string fielPath);
+			string filePath);
 
 		public static bool WriteIni(string section,string key, string keyvalue,string FileName)
 		{
@@ -26,7 +26,7 @@ namespace Pub_Class
 		public static string ReadIni(string section,string key ,string FileName) 
 		{
 			StringBuilder sb = new StringBuilder(255);
-			int i = GetPrivateProfileString(section, key,"没有找到！", sb, 255,FileName);
+			GetPrivateProfileString(section, key,"没有找到！", sb, 255,FileName);
 			
 			return sb.ToString();
 			
