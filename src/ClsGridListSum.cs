@@ -5,7 +5,7 @@ using System.Drawing;
 namespace Pub_Class
 {
 	/// <summary>
-	/// Summary description for clsDataGridViewlist.
+	/// Summary description for ClsGridListSum.
 	/// </summary>
 	public class ClsGridListSum
 	{
@@ -14,7 +14,7 @@ namespace Pub_Class
 
 		public bool Changelock;
 		public bool DisplayNoCol;
-		public char chr=Convert.ToChar(",");
+		public char chr=',';
 		
 
 		public DataGridView ogrdMain=new DataGridView() ;
@@ -140,9 +140,8 @@ namespace Pub_Class
 			string[] Cols;
 			int j,i,n;
 			double Sl;
-			string s;
 
-			if(ClsPub.isStrNull(sTotalCols).ToString().Trim()=="") return;
+			if(ClsPub.isStrNull(sTotalCols).Trim()=="") return;
 			if(this.ogrdMain .SelectedRows ==null) return ;
 			//去指定要合计的列
 			Cols=sTotalCols.Split(chr);
@@ -168,10 +167,8 @@ namespace Pub_Class
 					oGridsum.Rows[0].Cells[ClsPub.isInt(Cols[i])].Value=Sl.ToString();	
 				}
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				s="";
-				s=e.Message;
 			}
 
 	
@@ -185,9 +182,8 @@ namespace Pub_Class
 			string[] Cols;
 			int j,i,n;
 			double Sl;
-			string s;
 
-			if(ClsPub.isStrNull(sTotalCols).ToString().Trim()=="") return;
+			if(ClsPub.isStrNull(sTotalCols).Trim()=="") return;
 			//去指定要合计的列
 			Cols=sTotalCols.Split(chr);
 			n=Cols.Length ;
@@ -212,10 +208,8 @@ namespace Pub_Class
 					oGridsum.Rows[0].Cells[ClsPub.isInt(Cols[i])].Value=Sl.ToString();	
 				}
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				s="";
-				s=e.Message;
 			}
 
 	

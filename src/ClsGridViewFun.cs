@@ -6,7 +6,7 @@ namespace Pub_Class
     public class ClsGridViewFun
     {
         public DataGridView ogrdMain = new DataGridView();
-        public char chr = Convert.ToChar(",");
+        public char chr = ',';
 
 
         private string sAllowEdit;
@@ -126,31 +126,20 @@ namespace Pub_Class
 
         public void Sub_DelRow()
         {
-            int iRow;
-            int iCol;
             if (ogrdMain.CurrentRow == null) return;
-            iRow = ogrdMain.CurrentRow.Index;
-            iCol = ogrdMain.CurrentCell.ColumnIndex;
 
             DisplayCurRow();
-
-            Changelock = true;
-            Changelock = false;
 
             ogrdMain.CurrentRow.DefaultCellStyle.BackColor = System.Drawing.Color.Red;
             if (MessageBox.Show("确定要删除当前记录？", "提示", MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.Cancel)
             {
                 ogrdMain.CurrentRow.DefaultCellStyle.BackColor = System.Drawing.Color.White;
-                Changelock = true;
-                Changelock = false;
             }
             else
             {
 
                     ogrdMain.Rows.RemoveAt(ogrdMain.CurrentRow.Index);
                     ogrdMain.Rows.Add();
-                    Changelock = true;
-                    Changelock = false;
 
                     RefreshNoCol();
 
@@ -167,7 +156,6 @@ namespace Pub_Class
 
         public void DisplayCurRow()
         {
-          long  i = 0;
         }
 
         //按最后一条记录数实际的行数不一致，调整显示的没列

@@ -19,7 +19,7 @@ namespace Pub_Class
 	/// oGrid.BuildTotalCols(new string[]{"sl","je"});
 	/// 
 	/// 在grdMain.EditStatus赋值，添加或删除行
-	/// oGrid.EditStatus=true;  (or flase)
+	/// oGrid.EditStatus=true;  (or false)
 	/// 
 	/// 在grdMain.DataSource=XX赋值后，调用
 	/// oGrid.SetGridMain();
@@ -57,7 +57,7 @@ namespace Pub_Class
 		public string KeyItem;
 		public bool NotAllowADDRow;
 		public bool NotAllowDELRow;
-		public char chr=Convert.ToChar(",");
+		public char chr=',';
 		
 
 		public DataGridView ogrdMain=new DataGridView() ;
@@ -218,9 +218,8 @@ namespace Pub_Class
 			string[] Cols;
 			int j,i,n;
 			double Sl;
-			string s;
 
-			if(ClsPub.isStrNull(sTotalCols).ToString().Trim()=="") return;
+			if(ClsPub.isStrNull(sTotalCols).Trim()=="") return;
 
 			//去指定要合计的列
 			Cols=sTotalCols.Split(chr);
@@ -245,10 +244,8 @@ namespace Pub_Class
 					oGridsum.Rows[0].Cells[ClsPub.isInt(Cols[i])].Value=Sl.ToString();	
 				}
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				s="";
-				s=e.Message;
 			}
 		}
 		/// <summary>
@@ -308,21 +305,14 @@ namespace Pub_Class
 		public void Sub_DelRow()
 		{
 			if (this.ogrdMain.CurrentRow==null) return;
-			int Idx=this.ogrdMain.CurrentRow.Index ;
-			int ic=this.ogrdMain.CurrentCell.ColumnIndex ;
 			
 			//显示必须的行
 			this.DisplayCurRow();
-			//设置只读属性
-			this.Changelock =true;
-			this.Changelock =false;
 			//提示是否删除当前行
 			this.ogrdMain.CurrentRow.DefaultCellStyle.BackColor  =Color.Red;
 			if (MessageBox.Show("确定要删除当前记录？","提示",MessageBoxButtons.OKCancel,MessageBoxIcon.Question)==DialogResult.Cancel)
 			{
 				ogrdMain.CurrentRow.DefaultCellStyle.BackColor=Color.White;
-				this.Changelock =true;
-				this.Changelock =false;
 
 			}
 			else
@@ -330,8 +320,6 @@ namespace Pub_Class
 				this.ogrdMain.Rows.RemoveAt(this.ogrdMain.CurrentRow.Index );
 				this.ogrdMain.Rows.Add();
 
-				this.Changelock =true;
-				this.Changelock =false;
 			
 				RefreshNoCol();
 			
@@ -395,9 +383,6 @@ namespace Pub_Class
 			//空白行少于20行时，增加一行
 			if(this.CountNullRows()<20)
 				this.ogrdMain.Rows.Add();
-
-			long NilCount;
-			NilCount=0;
 
 		}
 		public long CountNullRows()
